@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Diagnostics;
 using System.Drawing;
@@ -979,6 +980,77 @@ namespace ProcessLimiter {
 			toolStripStatusLabel1.Text = log;
 
 			startProcessCheck();
+		}
+
+		/// <summary>
+		/// Runs until Stop. Once a step, each checked row's processes whose CPU use over the step
+		/// is at or above the row's CPU get the row's priority, or are ended by Exit.
+		/// </summary>
+		private void mainThreadBackgroundWorker_DoWork(object sender, DoWorkEventArgs e) {
+			BackgroundWorker worker = (BackgroundWorker)sender;
+			Dictionary<int, TimeSpan> lastTimes = new Dictionary<int, TimeSpan>();
+			DateTime lastCheck = DateTime.Now;
+
+			while( !worker.CancellationPending ) {
+				// the rows and the step, read on the window's thread
+				List<string[]> rows = new List<string[]>();
+				int step = 0;
+				Invoke((MethodInvoker)delegate {
+					step = (int)secondNumericUpDown.Value;
+					foreach( DataGridViewRow row in mainDataGridView.Rows ) {
+						string[] buff = new string[5];
+						for( int index=0; index<5; ++index ) {
+							buff[index] = Convert.ToString(row.Cells[index].Value);
+						}
+						rows.Add(buff);
+					}
+				});
+
+				// CPU use as a share of all processors since the last check
+				DateTime now = DateTime.Now;
+				double elapsed = (now - lastCheck).TotalMilliseconds * Environment.ProcessorCount;
+				Dictionary<int, TimeSpan> times = new Dictionary<int, TimeSpan>();
+				foreach( string[] row in rows ) {
+					bool check;
+					int cpu;
+					if( !bool.TryParse(row[0], out check) || !check || !int.TryParse(row[3], out cpu) ) {
+						continue;
+					}
+					foreach( Process process in Process.GetProcessesByName(row[1]) ) {
+						// a process that ends or refuses access meanwhile is passed over
+						try {
+							TimeSpan time = process.TotalProcessorTime;
+							TimeSpan lastTime;
+							double usage = 0;
+							if( lastTimes.TryGetValue(process.Id, out lastTime) && elapsed > 0 ) {
+								usage = (time - lastTime).TotalMilliseconds * 100 / elapsed;
+							}
+							times[process.Id] = time;
+
+							if( usage < cpu ) {
+								continue;
+							}
+							if( row[2] != "ALL" && row[2] != Module1.GetProcessUser(process.Id) ) {
+								continue;
+							}
+							if( row[4] == "Exit" ) {
+								process.Kill();
+							} else if( row[4] != "Non" ) {
+								process.PriorityClass = (ProcessPriorityClass)Enum.Parse(typeof(ProcessPriorityClass), row[4].Replace(" ", ""));
+							}
+						} catch( Exception ) {
+						}
+					}
+				}
+				lastTimes = times;
+				lastCheck = now;
+
+				// wait for the next step in short slices, so that Stop takes effect at once
+				DateTime next = now.AddSeconds(step);
+				while( DateTime.Now < next && !worker.CancellationPending ) {
+					System.Threading.Thread.Sleep(100);
+				}
+			}
 		}
 
 		private void minimizedToolStripMenuItem_Click(object sender, EventArgs e) {
