@@ -727,6 +727,8 @@ namespace ProcessLimiter {
 							// element.
 							if( "Checked" == Convert.ToString(locationSizeToolStripMenuItem.CheckState) ) {
 								if( key == "WindowLocationX" ) {
+									// Mono centres a CenterScreen window after Load; the saved place wins.
+									this.StartPosition = FormStartPosition.Manual;
 									this.Left = Convert.ToInt32(child.InnerText);
 								}
 								if( key == "WindowLocationY" ) {
@@ -772,6 +774,10 @@ namespace ProcessLimiter {
 		/// </summary>
 		private void FormMain_Load(object sender, EventArgs e) {
             const bool ACTIVE = true;
+
+			// Mono raises Load again whenever the handle is recreated, as a change of
+			// ShowInTaskbar does; this runs once, as on .NET.
+			this.Load -= new System.EventHandler(this.FormMain_Load);
 
 			// This runs before loading so the grid starts editable; if auto start is on,
 			// startProcessCheck locks it again.
