@@ -998,25 +998,16 @@ namespace ProcessLimiter {
 			DateTime lastCheck = DateTime.Now;
 
 			while( !worker.CancellationPending ) {
-				// the rows and the step, read on the window's thread
-				List<string[]> rows = new List<string[]>();
-				int step = 0;
-				Invoke((MethodInvoker)delegate {
-					step = (int)secondNumericUpDown.Value;
-					foreach( DataGridViewRow row in mainDataGridView.Rows ) {
-						string[] buff = new string[5];
-						for( int index=0; index<5; ++index ) {
-							buff[index] = Convert.ToString(row.Cells[index].Value);
-						}
-						rows.Add(buff);
-					}
-				});
-
 				// CPU use as a share of all processors since the last check
 				DateTime now = DateTime.Now;
 				double elapsed = (now - lastCheck).TotalMilliseconds * Environment.ProcessorCount;
 				Dictionary<int, TimeSpan> times = new Dictionary<int, TimeSpan>();
-				foreach( string[] row in rows ) {
+				// the grid is read-only while this runs
+				foreach( DataGridViewRow gridRow in mainDataGridView.Rows ) {
+					string[] row = new string[5];
+					for( int index=0; index<5; ++index ) {
+						row[index] = Convert.ToString(gridRow.Cells[index].Value);
+					}
 					bool check;
 					int cpu;
 					if( !bool.TryParse(row[0], out check) || !check || !int.TryParse(row[3], out cpu) ) {
@@ -1052,7 +1043,7 @@ namespace ProcessLimiter {
 				lastCheck = now;
 
 				// wait for the next step in short slices, so that Stop takes effect at once
-				DateTime next = now.AddSeconds(step);
+				DateTime next = now.AddSeconds((double)secondNumericUpDown.Value);
 				while( DateTime.Now < next && !worker.CancellationPending ) {
 					System.Threading.Thread.Sleep(100);
 				}
