@@ -37,8 +37,10 @@ namespace ProcessLimiter.Tests {
 		}
 
 		FormMain Open() {
+			// as Program.Main starts it
 			FormMain form = new FormMain();
 			forms.Add(form);
+			IntPtr handle = form.Handle;
 			form.Show();
 			Pump(100);
 			return form;
@@ -186,7 +188,11 @@ namespace ProcessLimiter.Tests {
 
 		[Fact]
 		public void Options_FlipSaveAtOnceAndTakeEffectAtTheNextStart() {
+			Process child = Child("pl_auto", "/bin/sleep", "300");
 			FormMain form = Open();
+			Click(form, "addListToolStripMenuItem");
+			Grid(form)[1, 0].Value = "pl_auto";
+			Grid(form)[4, 0].Value = "Exit";
 			// Mono centres the window again when the tray option recreates its handle, so the
 			// place is set after that toggle.
 			string[] names = { "useTasktrayToolStripMenuItem", "startupToolStripMenuItem", "minimizedToolStripMenuItem", "locationSizeToolStripMenuItem" };
@@ -210,6 +216,8 @@ namespace ProcessLimiter.Tests {
 			Assert.Equal(new Rectangle(50, 60, 480, 280), next.Bounds);
 			Assert.Equal("Stop", Find<Button>(next, "startButton").Text);
 			Assert.EndsWith(" : [log]Start Monitoring.", Status(next));
+			Pump(3000, () => child.HasExited);
+			Assert.True(child.HasExited);
 
 			Find<Button>(next, "startButton").PerformClick();
 			Click(next, "startupToolStripMenuItem");
