@@ -1019,7 +1019,7 @@ namespace ProcessLimiter {
 							TimeSpan time = process.TotalProcessorTime;
 							TimeSpan lastTime;
 							double usage = 0;
-							if( lastTimes.TryGetValue(process.Id, out lastTime) && elapsed > 0 ) {
+							if( lastTimes.TryGetValue(process.Id, out lastTime) ) {
 								usage = (time - lastTime).TotalMilliseconds * 100 / elapsed;
 							}
 							times[process.Id] = time;
