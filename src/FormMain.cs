@@ -407,6 +407,7 @@ namespace ProcessLimiter {
 			this.mainThreadBackgroundWorker.WorkerReportsProgress = true;
 			this.mainThreadBackgroundWorker.WorkerSupportsCancellation = true;
 			this.mainThreadBackgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.mainThreadBackgroundWorker_DoWork);
+			this.mainThreadBackgroundWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.mainThreadBackgroundWorker_RunWorkerCompleted);
 			// 
 			// tasktrayNotifyIcon
 			// 
@@ -597,12 +598,12 @@ namespace ProcessLimiter {
 				startButton.ForeColor = Color.DarkRed;
 
 				// CancelAsync only sets a cancellation request on the worker and returns without
-				// waiting for it to finish.
+				// waiting for it to finish; a run still ending starts the new one when it completes.
 				if( mainThreadBackgroundWorker.IsBusy ) {
 					mainThreadBackgroundWorker.CancelAsync();
+				} else {
+					mainThreadBackgroundWorker.RunWorkerAsync();
 				}
-
-				mainThreadBackgroundWorker.RunWorkerAsync();
 			} else {
 				mainDataGridView_active();
 
@@ -1047,6 +1048,13 @@ namespace ProcessLimiter {
 				while( DateTime.Now < next && !worker.CancellationPending ) {
 					System.Threading.Thread.Sleep(100);
 				}
+			}
+		}
+
+		private void mainThreadBackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+			// Start was pressed again while the stopped run was ending
+			if( e.Error == null && startButton.Text == "Stop" ) {
+				mainThreadBackgroundWorker.RunWorkerAsync();
 			}
 		}
 

@@ -312,7 +312,7 @@ namespace ProcessLimiter.Tests {
 			// while the child waits idle under the same name.
 			Child("pl_busy", "/bin/sh", "-c \"(while :; do :; done) & wait\"");
 			WriteSetting("", "True/pl_below/ALL/0/Below Normal", "True/pl_exit/ALL/0/Exit", "True/pl_busy/ALL/20/Below Normal",
-				"True/pl_busy/ALL/x/Exit", "False/pl_off/ALL/0/Below Normal", "True/pl_other/nobody-here/0/Below Normal",
+				"True/pl_busy/ALL/x/Exit", "True/pl_again/ALL/0/Exit", "False/pl_off/ALL/0/Below Normal", "True/pl_other/nobody-here/0/Below Normal",
 				"True/pl_owner/" + Environment.UserName + "/0/Below Normal");
 			FormMain form = Open();
 			Find<NumericUpDown>(form, "secondNumericUpDown").Value = 1;
@@ -337,10 +337,12 @@ namespace ProcessLimiter.Tests {
 			Assert.Equal("Start", start.Text);
 			Assert.False(Grid(form).ReadOnly);
 			Assert.EndsWith(" : [log]Stop Monitoring.", Status(form));
-			Pump(500);
+			// Start again at once, while the stopped run is still ending
 			start.PerformClick();
-			Pump(500);
 			Assert.Equal("Stop", start.Text);
+			Process again = Child("pl_again", "/bin/sleep", "300");
+			Pump(5000, () => again.HasExited);
+			Assert.True(again.HasExited);
 			start.PerformClick();
 		}
 	}
