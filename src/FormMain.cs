@@ -626,7 +626,9 @@ namespace ProcessLimiter {
 			// write
 			try {
 				// xml
-				writer = new XmlTextWriter(path, System.Text.Encoding.GetEncoding("utf-8"));
+				// written to memory first, so that a failed save leaves the file as it was
+				MemoryStream stream = new MemoryStream();
+				writer = new XmlTextWriter(stream, System.Text.Encoding.GetEncoding("utf-8"));
 				writer.Formatting = Formatting.Indented;
 				writer.WriteStartDocument();
 
@@ -659,7 +661,7 @@ namespace ProcessLimiter {
 					string tmpProcess = mainDataGridView[0, index].Value.ToString();
 #pragma warning restore 219
 					// A cell with no value throws here; the catch then reports the error and
-					// returns 0.
+					// returns 0 before the file is touched.
 					writer.WriteElementString("Check", mainDataGridView[0, index].Value.ToString());
 					writer.WriteElementString("Process", mainDataGridView[1, index].Value.ToString());
 					writer.WriteElementString("User", mainDataGridView[2, index].Value.ToString());
@@ -670,14 +672,16 @@ namespace ProcessLimiter {
 				writer.WriteEndElement() ;
 
 				writer.WriteEndDocument();
+				writer.Flush();
+				File.WriteAllBytes(path, stream.ToArray());
 			} catch( Exception e ) {
 				MessageBox.Show(e.Message, "Error");
 				return 0 ;
 			} finally{
-				// close file.
+				// close the writer.
 				if( writer != null ) {
-					// The writer is closed on both the success and failure paths, so the file
-					// handle is never left open.
+					// The writer is closed on both the success and failure paths, so its stream
+					// is never left open.
 					writer.Close();
 				}
 			}

@@ -93,6 +93,19 @@ namespace ProcessLimiter.Tests {
 			File.WriteAllText(SettingPath, "<Setting><Option>" + option + "</Option>" + lists + "</Setting>");
 		}
 
+		// Runs answer on the first open dialog that matches, from within its modal loop.
+		static void Answer(Func<Form, bool> match, Action<Form> answer) {
+			Timer timer = new Timer { Interval = 200 };
+			timer.Tick += (sender, e) => {
+				Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(match);
+				if( dialog != null ) {
+					timer.Stop();
+					answer(dialog);
+				}
+			};
+			timer.Start();
+		}
+
 		static XmlDocument ReadSetting() {
 			XmlDocument xmldoc = new XmlDocument();
 			xmldoc.Load(SettingPath);
@@ -165,6 +178,20 @@ namespace ProcessLimiter.Tests {
 			Assert.Equal(2, lists.Count);
 			Assert.Equal("sleep", lists[1].SelectSingleNode("Process").InnerText);
 			Assert.Equal("Non", lists[1].SelectSingleNode("Priority").InnerText);
+
+			// a cell with no value: the error is shown and the file keeps every row it had
+			Grid(form)[2, 0].Value = null;
+			string caption = null;
+			Answer(open => !(open is FormMain), box => {
+				caption = box.Text;
+				box.Close();
+			});
+			Click(form, "saveSettingToolStripMenuItem");
+			Assert.Equal("Error", caption);
+			Assert.EndsWith(" : [error]Failed to save the setting.", Status(form));
+			lists = ReadSetting().SelectNodes("/Setting/List");
+			Assert.Equal(2, lists.Count);
+			Assert.Equal("ALL", lists[0].SelectSingleNode("User").InnerText);
 		}
 
 		[Fact]
@@ -259,16 +286,10 @@ namespace ProcessLimiter.Tests {
 		public void About_ShowsNameAndVersionAndOkCloses() {
 			FormMain form = Open();
 			string text = null;
-			Timer timer = new Timer { Interval = 200 };
-			timer.Tick += (sender, e) => {
-				Form about = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open is About);
-				if( about != null ) {
-					timer.Stop();
-					text = string.Join("|", about.Controls.Cast<Control>().Select(control => control.Text));
-					about.Controls.OfType<Button>().Single(button => button.Text == "OK").PerformClick();
-				}
-			};
-			timer.Start();
+			Answer(open => open is About, about => {
+				text = string.Join("|", about.Controls.Cast<Control>().Select(control => control.Text));
+				about.Controls.OfType<Button>().Single(button => button.Text == "OK").PerformClick();
+			});
 
 			Click(form, "aboutToolStripMenuItem");
 
