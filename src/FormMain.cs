@@ -52,7 +52,7 @@ namespace ProcessLimiter {
 			this.fileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.reloadSettingToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.saveSettingToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			this.helpToolStripSeparator = new System.Windows.Forms.ToolStripSeparator();
+			this.fileToolStripSeparator = new System.Windows.Forms.ToolStripSeparator();
 			this.closeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.listToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.addListToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -64,7 +64,7 @@ namespace ProcessLimiter {
 			this.useTasktrayToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.helpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.documentToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-			this.fileToolStripSeparator = new System.Windows.Forms.ToolStripSeparator();
+			this.helpToolStripSeparator = new System.Windows.Forms.ToolStripSeparator();
 			this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.dataContextMenuStrip = new System.Windows.Forms.ContextMenuStrip(this.components);
 			this.dataAddListToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -132,7 +132,7 @@ namespace ProcessLimiter {
 			this.fileToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.reloadSettingToolStripMenuItem,
             this.saveSettingToolStripMenuItem,
-            this.helpToolStripSeparator,
+            this.fileToolStripSeparator,
             this.closeToolStripMenuItem});
 			this.fileToolStripMenuItem.Name = "fileToolStripMenuItem";
 			this.fileToolStripMenuItem.Size = new System.Drawing.Size(36, 18);
@@ -154,10 +154,10 @@ namespace ProcessLimiter {
 			this.saveSettingToolStripMenuItem.Text = "Save Setting";
 			this.saveSettingToolStripMenuItem.Click += new System.EventHandler(this.saveSettingToolStripMenuItem_Click);
 			// 
-			// helpToolStripSeparator
+			// fileToolStripSeparator
 			// 
-			this.helpToolStripSeparator.Name = "helpToolStripSeparator";
-			this.helpToolStripSeparator.Size = new System.Drawing.Size(142, 6);
+			this.fileToolStripSeparator.Name = "fileToolStripSeparator";
+			this.fileToolStripSeparator.Size = new System.Drawing.Size(142, 6);
 			// 
 			// closeToolStripMenuItem
 			// 
@@ -237,7 +237,7 @@ namespace ProcessLimiter {
 			// 
 			this.helpToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.documentToolStripMenuItem,
-            this.fileToolStripSeparator,
+            this.helpToolStripSeparator,
             this.aboutToolStripMenuItem});
 			this.helpToolStripMenuItem.Name = "helpToolStripMenuItem";
 			this.helpToolStripMenuItem.Size = new System.Drawing.Size(40, 18);
@@ -251,10 +251,10 @@ namespace ProcessLimiter {
 			this.documentToolStripMenuItem.Text = "Document";
 			this.documentToolStripMenuItem.Click += new System.EventHandler(this.documentToolStripMenuItem_Click);
 			// 
-			// fileToolStripSeparator
+			// helpToolStripSeparator
 			// 
-			this.fileToolStripSeparator.Name = "fileToolStripSeparator";
-			this.fileToolStripSeparator.Size = new System.Drawing.Size(118, 6);
+			this.helpToolStripSeparator.Name = "helpToolStripSeparator";
+			this.helpToolStripSeparator.Size = new System.Drawing.Size(118, 6);
 			// 
 			// aboutToolStripMenuItem
 			// 
@@ -534,7 +534,7 @@ namespace ProcessLimiter {
 		private ToolStripMenuItem reloadSettingToolStripMenuItem;
 		private ToolStripMenuItem saveSettingToolStripMenuItem;
 		private ToolStripMenuItem closeToolStripMenuItem;
-		private ToolStripSeparator fileToolStripSeparator;
+		private ToolStripSeparator helpToolStripSeparator;
 		private ToolStripMenuItem listToolStripMenuItem;
 		private ToolStripMenuItem addListToolStripMenuItem;
 		private ToolStripMenuItem removeListToolStripMenuItem;
@@ -545,7 +545,7 @@ namespace ProcessLimiter {
 		private ToolStripMenuItem helpToolStripMenuItem;
 		private ToolStripMenuItem documentToolStripMenuItem;
 		private ToolStripMenuItem aboutToolStripMenuItem;
-		private ToolStripSeparator helpToolStripSeparator;
+		private ToolStripSeparator fileToolStripSeparator;
 		private ContextMenuStrip dataContextMenuStrip;
 		private ToolStripMenuItem dataAddListToolStripMenuItem;
 		private ToolStripMenuItem dataRemoveListToolStripMenuItem;
