@@ -657,9 +657,6 @@ namespace ProcessLimiter {
 				// reordering columns changes the saved fields.
 				for(int index=0; index<rowCount; ++index) {
 					writer.WriteStartElement("List");
-#pragma warning disable 219
-					string tmpProcess = mainDataGridView[0, index].Value.ToString();
-#pragma warning restore 219
 					// A cell with no value throws here; the catch then reports the error and
 					// returns 0 before the file is touched.
 					writer.WriteElementString("Check", mainDataGridView[0, index].Value.ToString());
