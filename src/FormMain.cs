@@ -708,9 +708,9 @@ namespace ProcessLimiter {
 				// parse
 				foreach( XmlElement element in xmldoc.DocumentElement.ChildNodes ) {
 					// -- option
-					if( "Option" == element.Name.ToString() ) {
+					if( "Option" == element.Name ) {
 						foreach( XmlElement child in element.ChildNodes ) {
-							string key = child.Name.ToString();
+							string key = child.Name;
 							if( key == "Startup" ) {
 								startupToolStripMenuItem.Checked = Convert.ToBoolean(child.InnerText);
 							}
@@ -727,7 +727,7 @@ namespace ProcessLimiter {
 							// This test runs once per child, so coordinates are applied only if
 							// LocationSize was already read as true earlier in the same Option
 							// element.
-							if( "Checked" == Convert.ToString(locationSizeToolStripMenuItem.CheckState) ) {
+							if( CheckState.Checked == locationSizeToolStripMenuItem.CheckState ) {
 								if( key == "WindowLocationX" ) {
 									// Mono centres a CenterScreen window after Load; the saved place wins.
 									this.StartPosition = FormStartPosition.Manual;
@@ -747,13 +747,13 @@ namespace ProcessLimiter {
 					}
 
 					// -- list
-					if( "List" == element.Name.ToString() ) {
+					if( "List" == element.Name ) {
 						string[] buff = new string[5];
 						// These defaults fill any field that is missing from a List element; they
 						// match the row that addListToolStripMenuItem_Click adds.
 						buff[0] = "True"; buff[1] = "notepad"; buff[2] = "ALL"; buff[3] = "0"; buff[4] = "Non";
 						foreach( XmlElement child in element.ChildNodes ) {
-							string key = child.Name.ToString();
+							string key = child.Name;
 							if( key == "Check" ) { buff[0] = child.InnerText; }
 							if( key == "Process" ) { buff[1] = child.InnerText; }
 							if( key == "User" ) { buff[2] = child.InnerText; }
