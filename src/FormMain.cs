@@ -892,8 +892,7 @@ namespace ProcessLimiter {
 		}
 
 		private void addListToolStripMenuItem_Click(object sender, EventArgs e) {
-			string[] buff = null;
-			buff = new string[5];
+			string[] buff = new string[5];
 			buff[0] = "True"; buff[1] = "notepad"; buff[2] = "ALL"; buff[3] = "0"; buff[4] = "Non";
 			mainDataGridView.Rows.Add(buff);
 
