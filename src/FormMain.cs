@@ -968,9 +968,8 @@ namespace ProcessLimiter {
 		}
 
 		private void aboutToolStripMenuItem_Click(object sender, EventArgs e) {
-			About langDialog = null;
-			langDialog = new About();
-			langDialog.ShowDialog(this);
+			About aboutDialog = new About();
+			aboutDialog.ShowDialog(this);
 		}
 
 		/// <summary>
