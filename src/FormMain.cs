@@ -70,11 +70,11 @@ namespace ProcessLimiter {
 			this.dataAddListToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.dataRemoveListToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 			this.mainDataGridView = new System.Windows.Forms.DataGridView();
-			this.ColumnA = new System.Windows.Forms.DataGridViewCheckBoxColumn();
-			this.ColumnB = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			this.ColumnC = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			this.ColumnD = new System.Windows.Forms.DataGridViewTextBoxColumn();
-			this.ColumnE = new System.Windows.Forms.DataGridViewComboBoxColumn();
+			this.ColumnCheck = new System.Windows.Forms.DataGridViewCheckBoxColumn();
+			this.ColumnProcess = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.ColumnUser = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.ColumnCPU = new System.Windows.Forms.DataGridViewTextBoxColumn();
+			this.ColumnPriority = new System.Windows.Forms.DataGridViewComboBoxColumn();
 			this.startButton = new System.Windows.Forms.Button();
 			this.mainThreadBackgroundWorker = new System.ComponentModel.BackgroundWorker();
 			this.tasktrayNotifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
@@ -308,11 +308,11 @@ namespace ProcessLimiter {
 			this.mainDataGridView.ColumnHeadersDefaultCellStyle = dataGridViewCellStyle1;
 			this.mainDataGridView.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
 			this.mainDataGridView.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
-            this.ColumnA,
-            this.ColumnB,
-            this.ColumnC,
-            this.ColumnD,
-            this.ColumnE});
+            this.ColumnCheck,
+            this.ColumnProcess,
+            this.ColumnUser,
+            this.ColumnCPU,
+            this.ColumnPriority});
 			this.mainDataGridView.ContextMenuStrip = this.dataContextMenuStrip;
 			dataGridViewCellStyle2.Alignment = System.Windows.Forms.DataGridViewContentAlignment.MiddleLeft;
 			dataGridViewCellStyle2.BackColor = System.Drawing.SystemColors.Window;
@@ -342,41 +342,41 @@ namespace ProcessLimiter {
 			this.mainDataGridView.TabIndex = 101;
 			this.mainDataGridView.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.mainDataGridView_CellContentClick);
 			// 
-			// ColumnA
+			// ColumnCheck
 			// 
-			this.ColumnA.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
-			this.ColumnA.HeaderText = "on/off";
-			this.ColumnA.MinimumWidth = 48;
-			this.ColumnA.Name = "ColumnA";
-			this.ColumnA.Width = 48;
+			this.ColumnCheck.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
+			this.ColumnCheck.HeaderText = "on/off";
+			this.ColumnCheck.MinimumWidth = 48;
+			this.ColumnCheck.Name = "ColumnCheck";
+			this.ColumnCheck.Width = 48;
 			// 
-			// ColumnB
+			// ColumnProcess
 			// 
-			this.ColumnB.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
-			this.ColumnB.HeaderText = "Process";
-			this.ColumnB.Name = "ColumnB";
+			this.ColumnProcess.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.Fill;
+			this.ColumnProcess.HeaderText = "Process";
+			this.ColumnProcess.Name = "ColumnProcess";
 			// 
-			// ColumnC
+			// ColumnUser
 			// 
-			this.ColumnC.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
-			this.ColumnC.HeaderText = "User";
-			this.ColumnC.MinimumWidth = 60;
-			this.ColumnC.Name = "ColumnC";
-			this.ColumnC.Width = 80;
+			this.ColumnUser.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
+			this.ColumnUser.HeaderText = "User";
+			this.ColumnUser.MinimumWidth = 60;
+			this.ColumnUser.Name = "ColumnUser";
+			this.ColumnUser.Width = 80;
 			// 
-			// ColumnD
+			// ColumnCPU
 			// 
-			this.ColumnD.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
-			this.ColumnD.HeaderText = "CPU";
-			this.ColumnD.MinimumWidth = 50;
-			this.ColumnD.Name = "ColumnD";
-			this.ColumnD.Width = 50;
+			this.ColumnCPU.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
+			this.ColumnCPU.HeaderText = "CPU";
+			this.ColumnCPU.MinimumWidth = 50;
+			this.ColumnCPU.Name = "ColumnCPU";
+			this.ColumnCPU.Width = 50;
 			// 
-			// ColumnE
+			// ColumnPriority
 			// 
-			this.ColumnE.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
-			this.ColumnE.HeaderText = "Priority";
-			this.ColumnE.Items.AddRange(new object[] {
+			this.ColumnPriority.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.None;
+			this.ColumnPriority.HeaderText = "Priority";
+			this.ColumnPriority.Items.AddRange(new object[] {
             "Idle",
             "Below Normal",
             "Normal",
@@ -385,8 +385,8 @@ namespace ProcessLimiter {
             "RealTime",
             "Exit",
             "Non"});
-			this.ColumnE.MinimumWidth = 100;
-			this.ColumnE.Name = "ColumnE";
+			this.ColumnPriority.MinimumWidth = 100;
+			this.ColumnPriority.Name = "ColumnPriority";
 			// 
 			// startButton
 			// 
@@ -558,11 +558,11 @@ namespace ProcessLimiter {
 		private System.Windows.Forms.NotifyIcon tasktrayNotifyIcon;
 		private Label stepLabel;
 		private NumericUpDown secondNumericUpDown;
-		private DataGridViewCheckBoxColumn ColumnA;
-		private DataGridViewTextBoxColumn ColumnB;
-		private DataGridViewTextBoxColumn ColumnC;
-		private DataGridViewTextBoxColumn ColumnD;
-		private DataGridViewComboBoxColumn ColumnE;
+		private DataGridViewCheckBoxColumn ColumnCheck;
+		private DataGridViewTextBoxColumn ColumnProcess;
+		private DataGridViewTextBoxColumn ColumnUser;
+		private DataGridViewTextBoxColumn ColumnCPU;
+		private DataGridViewComboBoxColumn ColumnPriority;
 		private ToolStripMenuItem minimizedToolStripMenuItem;
 
 		private void mainDataGridView_active() {
@@ -653,8 +653,8 @@ namespace ProcessLimiter {
 
 				// -- list
 				int rowCount = mainDataGridView.RowCount;
-				// Columns 0 to 4 are ColumnA to ColumnE in the order the designer adds them, so
-				// reordering columns changes the saved fields.
+				// Columns 0 to 4 are ColumnCheck to ColumnPriority in the order the designer adds
+				// them, so reordering columns changes the saved fields.
 				for(int index=0; index<rowCount; ++index) {
 					writer.WriteStartElement("List");
 					// A cell with no value throws here; the catch then reports the error and
